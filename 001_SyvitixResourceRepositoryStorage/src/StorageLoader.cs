@@ -112,11 +112,11 @@ namespace Syvitix.ResourceRepository.Storage.Manager
 
         public static IStorage CreateAmazonS3Storage(string access, string secret, string regionEndPoint, string amazonNamespace, string encryptionKey)
         {
-            return AmazonS3StorageCtor.Value(new object[] { access, secret, regionEndPoint, amazonNamespace, encryptionKey });
+            return Amazon.Value(new object[] { access, secret, regionEndPoint, amazonNamespace, encryptionKey });
         }
 
         /// <summary>
-        /// Unlike the cached loaders, both Zip overloads resolve the type and constructor on every
+        /// Unlike the cached loaders, the Stream overload resolves the type and constructor on every
         /// call.
         /// </summary>
         public static IStorage CreateZipStorage(Stream fileStream, bool isWriteMode)
@@ -129,10 +129,7 @@ namespace Syvitix.ResourceRepository.Storage.Manager
 
         public static IStorage CreateZipStorage(string filePath, bool isWriteMode)
         {
-            var tZip = Type.GetType("Syvitix.ResourceRepository.Storage.Zip.ZipStorage, Syvitix.ResourceRepository.Storage.Zip", true);
-
-            var f = GetConstructor(tZip, typeof(string), typeof(bool));
-            return f(new object[] { filePath, isWriteMode });
+            return Zip.Value(new object[] { filePath, isWriteMode });
         }
 
         /// <summary>
