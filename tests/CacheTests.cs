@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Syvitix.Caches;
 using Xunit;
 
@@ -26,6 +28,14 @@ namespace Syvitix.Tests
             Assert.Equal(2, cache.Count);
             Assert.False(cache.ContainsKey("a"));
             Assert.Equal(new[] { 3, 2 }, cache.Values);
+        }
+
+        [Fact]
+        public void LruCache_AddingPresentKeyThrowsAndLeavesCacheAsItWas()
+        {
+            var cache = new LruCache<string, int>(2) { { "a", 1 }, { "b", 2 } };
+            Assert.Throws<ArgumentException>(() => cache.Add("b", 3));
+            Assert.Equal(new[] { 2, 1 }, cache.Values);
         }
 
         [Theory]
@@ -72,6 +82,31 @@ namespace Syvitix.Tests
             Assert.True(cache.TryRemove("b", out removed));
             Assert.Equal(4, removed);
             Assert.Equal(new[] { "a" }, cache.Keys);
+        }
+
+        [Fact]
+        public void ConcurrentCache_GetOrAddHandsRacingCallersTheSameValue()
+        {
+            var cache = new ConcurrentCache<int, object>(new Dictionary<int, object>());
+            var barrier = new Barrier(2);
+            Func<object> getOrAdd = () => cache.GetOrAdd(0, key => barrier.SignalAndWait(5000) ? new object() : null);
+            Func<Task<object>> start = () => Task.Factory.StartNew(getOrAdd, TaskCreationOptions.LongRunning);
+            var results = Task.WhenAll(start(), start()).Result;
+            Assert.NotNull(results[0]);
+            Assert.Same(results[0], results[1]);
+            Assert.Same(results[0], cache[0]);
+        }
+
+        [Fact]
+        public void ConcurrentCache_AddOrUpdateLosesNoRacingUpdate()
+        {
+            var cache = new ConcurrentCache<int, int>(new Dictionary<int, int>());
+            Parallel.For(0, 4000, new ParallelOptions { MaxDegreeOfParallelism = 4 }, i => cache.AddOrUpdate(0, 1, (key, value) =>
+            {
+                Thread.Yield();
+                return value + 1;
+            }));
+            Assert.Equal(4000, cache[0]);
         }
 
         [Fact]

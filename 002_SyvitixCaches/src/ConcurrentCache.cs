@@ -66,7 +66,7 @@ namespace Syvitix.Caches
                 // Monitor locks are re-entrant, so calling TryGetValue while already holding
                 // _syncToken does not deadlock. Because this goes through TryGetValue, an LRU
                 // cache underneath counts the check as a use.
-                return TryGetValue(item.Key, out value) && (ReferenceEquals(item.Value, value) || item.Value.Equals(value));
+                return TryGetValue(item.Key, out value) && EqualityComparer<TValue>.Default.Equals(item.Value, value);
             }
         }
 
@@ -152,10 +152,10 @@ namespace Syvitix.Caches
             }
 
             // The factory runs outside the lock, so a slow factory does not block other callers.
-            // Two callers that miss at the same time may both run it.
+            // Two callers that miss at the same time may both run it, but only the first value
+            // stored is kept and both get that one.
             TValue addValue = valueFactory(key);
-            lock (_syncToken)
-                return _cache[key] = addValue;
+            return GetOrAdd(key, addValue);
         }
 
         /// <summary>
@@ -163,17 +163,18 @@ namespace Syvitix.Caches
         /// </summary>
         public TValue AddOrUpdate(TKey key, TValue addValue, Func<TKey, TValue, TValue> updateValueFactory)
         {
-            bool containsKey;
-            TValue workingValue;
             lock (_syncToken)
+            {
+                bool containsKey;
+                TValue workingValue;
                 containsKey = _cache.TryGetValue(key, out workingValue);
-            // The update factory runs outside the lock on the value read above. The write below
-            // replaces whatever is stored at that moment.
-            TValue newValue = containsKey ? updateValueFactory(key, workingValue) : addValue;
-            lock (_syncToken)
+                // The read, the update factory and the write share one lock, so no other caller
+                // can change the value in between.
+                TValue newValue = containsKey ? updateValueFactory(key, workingValue) : addValue;
                 _cache[key] = newValue;
 
-            return newValue;
+                return newValue;
+            }
         }
 
         /// <summary>
@@ -181,14 +182,15 @@ namespace Syvitix.Caches
         /// </summary>
         public TValue AddOrUpdate(TKey key, Func<TKey, TValue> addValueFactory, Func<TKey, TValue, TValue> updateValueFactory)
         {
-            bool containsKey;
-            TValue workingValue;
             lock (_syncToken)
+            {
+                bool containsKey;
+                TValue workingValue;
                 containsKey = _cache.TryGetValue(key, out workingValue);
-            TValue newValue = containsKey ? updateValueFactory(key, workingValue) : addValueFactory(key);
-            lock (_syncToken)
+                TValue newValue = containsKey ? updateValueFactory(key, workingValue) : addValueFactory(key);
                 _cache[key] = newValue;
-            return newValue;
+                return newValue;
+            }
         }
 
         #endregion

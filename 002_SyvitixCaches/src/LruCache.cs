@@ -185,6 +185,10 @@ namespace Syvitix.Caches
         /// </summary>
         public void Add(TKey key, TValue value)
         {
+            // A key already present throws before anything is evicted or linked.
+            if (_mapToListElem.ContainsKey(key))
+                throw new ArgumentException("An item with the same key has already been added.", "key");
+
             // Make sure there's enough space for this new value - delete old values if needed
             if (_values.Count >= _maxSize)
             {
