@@ -234,7 +234,7 @@ namespace Syvitix.ResourceRepository.Storage.Manager
                     }
 
                     throw new FormatException(
-                        $"{"FilePath"} must be specified for {"StorageType"}={Common.StorageType.LiteDb}");
+                        $"FilePath must be specified for StorageType={Common.StorageType.LiteDb}");
 
 
                 // Database types pass through unchecked because every remaining key is forwarded

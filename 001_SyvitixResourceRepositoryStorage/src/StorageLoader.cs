@@ -99,8 +99,8 @@ namespace Syvitix.ResourceRepository.Storage.Manager
                         var binDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty;
                         var assembly =
                             Assembly.LoadFrom(Path.Combine(binDir, $"Syvitix.ResourceRepository.Storage.{namespaceSuffix}.dll"));
-                        var t = assembly.GetType($"Syvitix.ResourceRepository.Storage.{namespaceSuffix}.{className}", true);
-                        return GetConstructor(t, paramTypes);
+                        var type = assembly.GetType($"Syvitix.ResourceRepository.Storage.{namespaceSuffix}.{className}", true);
+                        return GetConstructor(type, paramTypes);
                     }
                 });
         }
@@ -121,10 +121,10 @@ namespace Syvitix.ResourceRepository.Storage.Manager
         /// </summary>
         public static IStorage CreateZipStorage(Stream fileStream, bool isWriteMode)
         {
-            var tZip = Type.GetType("Syvitix.ResourceRepository.Storage.Zip.ZipStorage, Syvitix.ResourceRepository.Storage.Zip", true);
+            var zipType = Type.GetType("Syvitix.ResourceRepository.Storage.Zip.ZipStorage, Syvitix.ResourceRepository.Storage.Zip", true);
 
-            var f = GetConstructor(tZip, typeof(Stream), typeof(bool));
-            return f(new object[] { fileStream, isWriteMode });
+            var constructor = GetConstructor(zipType, typeof(Stream), typeof(bool));
+            return constructor(new object[] { fileStream, isWriteMode });
         }
 
         public static IStorage CreateZipStorage(string filePath, bool isWriteMode)
