@@ -165,9 +165,8 @@ namespace Syvitix.Caches
         {
             lock (_syncToken)
             {
-                bool containsKey;
                 TValue workingValue;
-                containsKey = _cache.TryGetValue(key, out workingValue);
+                bool containsKey = _cache.TryGetValue(key, out workingValue);
                 // The read, the update factory and the write share one lock, so no other caller
                 // can change the value in between.
                 TValue newValue = containsKey ? updateValueFactory(key, workingValue) : addValue;
@@ -184,9 +183,8 @@ namespace Syvitix.Caches
         {
             lock (_syncToken)
             {
-                bool containsKey;
                 TValue workingValue;
-                containsKey = _cache.TryGetValue(key, out workingValue);
+                bool containsKey = _cache.TryGetValue(key, out workingValue);
                 TValue newValue = containsKey ? updateValueFactory(key, workingValue) : addValueFactory(key);
                 _cache[key] = newValue;
                 return newValue;
